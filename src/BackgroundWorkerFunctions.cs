@@ -49,11 +49,11 @@ namespace StatusMonitor
             Session.iBackgroundWorkResult = Session.chcQL800SDK.IsOKToClean(ref iOkToClean);
             // Cleaning runs only when the SDK call succeeds and reports 1; any other value shows
             // the unable-to-start message.
-            if (Session.iBackgroundWorkResult == QL_800SDK.ERROR_SUCCESS && iOkToClean == 1)
+            if (Session.iBackgroundWorkResult == QL_800SDK.QL_800SDKClass.ERROR_SUCCESS && iOkToClean == 1)
             {
                 // e.Argument must be a QL_800SDK.MaintenanceScript or the cast throws.
                 Session.iBackgroundWorkResult = Session.chcQL800SDK.RunMaintenanceScript((QL_800SDK.MaintenanceScript)e.Argument);
-                if (Session.iBackgroundWorkResult != QL_800SDK.ERROR_SUCCESS)
+                if (Session.iBackgroundWorkResult != QL_800SDK.QL_800SDKClass.ERROR_SUCCESS)
                 {
                     // The error code is shown in hex, e.g. 255 appears as "FF".
                     MessageBox.Show(StatusMonitorRes.IDS_ERROR_CLEANING + "\n" + StatusMonitorRes.IDS_ERROR_CODE + " " + Session.iBackgroundWorkResult.ToString("X"),

@@ -325,7 +325,7 @@ namespace StatusMonitor
             foreach (Process localProcess in localProcesses)
 			{
 				// Compare the name
-				if (sTitleBarText.Equals(localProcess.MainWindowTitle.ToString()))
+				if (sTitleBarText.Equals(localProcess.MainWindowTitle))
 				{
 				    // Only the first process with a matching window title is brought forward.
 				    SetForegroundWindow(localProcess.MainWindowHandle);
@@ -340,8 +340,8 @@ namespace StatusMonitor
         {
             bool bDotNetVersionOk = false;
 
-            // An empty machine name opens the local registry hive.
-            using (RegistryKey lm = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "").OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
+            // Opens the local machine's hive.
+            using (RegistryKey lm = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
             {
                 foreach (string versionKeyName in lm.GetSubKeyNames())
                 {

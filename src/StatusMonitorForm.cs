@@ -669,7 +669,7 @@ namespace StatusMonitor
 
             // Success only disables the cleaning menu. Any other result resets ink, waste-ink and
             // job figures. Results not listed in the switch leave the status rows as they were.
-            if (cResult != ConnectionResult.Success)
+            if (cResult != ConnectionResult.ConnectionSuccess)
             {
                 //Any time there is a connection fail we show connecting failed status and print job status is set to defaults
                 switch (cResult)
