@@ -95,7 +95,7 @@ namespace StatusMonitor
                         Session.chcQL800SDK = new QL_800SDKClass(Session.printer.Name, ref uiErrorCode);
                     }
 
-                    if (uiErrorCode == uiSuccess && !m_StopRequested)
+                    if ((bSdkInitialized || uiErrorCode == uiSuccess) && !m_StopRequested)
                     {
                         bSdkInitialized = true;
 

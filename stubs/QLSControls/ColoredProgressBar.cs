@@ -96,7 +96,7 @@ namespace QLSControls
                 rcBar = new Rectangle(0, 0, Width * m_iValue / 100, Height);
             }
 
-            e.Graphics.Clear(SystemColors.Window);
+            e.Graphics.Clear(Enabled ? SystemColors.Window : SystemColors.Control);
             using (Brush brBar = new SolidBrush(Enabled ? m_BarColor : SystemColors.ControlDark))
             {
                 e.Graphics.FillRectangle(brBar, rcBar);
