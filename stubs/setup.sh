@@ -2,7 +2,7 @@
 # missing, then readies the stand-ins under $STATUSMONITOR_RUN (default /tmp/statusmonitor): a copy of the registry
 # stand-in (MONO_REGISTRY_PATH, unless already set), the printer stand-ins' folder (QL800_DEVICE_DIR) seeded with a
 # QL-800 printer file, and the private CUPS spooler with its QL-800 queue (CUPS_SERVER).
-aPackages="mono-runtime libmono-system-windows-forms4.0-cil libgdiplus xvfb xauth cups-daemon cups-client fonts-dejavu-core fonts-wqy-microhei"
+aPackages="mono-devel libmono-system-windows-forms4.0-cil libgdiplus xvfb xauth cups-daemon cups-client fonts-dejavu-core fonts-wqy-microhei"
 if ! dpkg -s $aPackages >/dev/null 2>&1; then
     apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y --no-install-recommends $aPackages
 fi
