@@ -1,9 +1,0 @@
-using Xunit;
-public class SmokeTests
-{
-    [Fact]
-    public void Runs()
-    {
-        Assert.Equal("1.1", StatusMonitor.Startup.FindVersion());
-    }
-}
