@@ -73,7 +73,12 @@ namespace StatusMonitor.Tests
 
                 // Without it, Main shows the error box and ends before any dialog.
                 string sMessage = null;
-                Ui.Run(() => Ui.Main("-p", "QL-800"), form =>
+                // Main's Application.Exit posts a quit message that Mono sends to the first UI thread: drain it.
+                Ui.Run(() =>
+                {
+                    Ui.Main("-p", "QL-800");
+                    Application.DoEvents();
+                }, form =>
                 {
                     sMessage = Ui.BoxText(form);
                     Ui.Answer(form, DialogResult.OK);

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -19,16 +21,37 @@ namespace StatusMonitor.Tests
     internal static class Ui
     {
         /// <summary>
-        /// Runs action on a new thread; while that thread pumps messages, a timer hands each open, visible form
-        /// to handler until handler answers true for it. Past the time limit every open form is closed and the
-        /// test fails. Exceptions from action or handler fail the test.
+        /// One UI thread serves every test, as one serves the program: Mono binds its Windows Forms
+        /// synchronization context, which BackgroundWorker reports through, to the first thread that makes a control.
         /// </summary>
-        public static void Run(Action action, Func<Form, bool> handler, int iTimeoutMs = 30000)
+        private static readonly BlockingCollection<Action> m_queueUiWork = new BlockingCollection<Action>();
+
+        static Ui()
+        {
+            Thread thread = new Thread(() =>
+            {
+                foreach (Action work in m_queueUiWork.GetConsumingEnumerable())
+                {
+                    work();
+                }
+            });
+            thread.IsBackground = true;
+            thread.Start();
+        }
+
+        /// <summary>
+        /// Runs action on the UI thread (or on a new thread of its own); while that thread pumps messages, a timer
+        /// hands each open, visible form to handler until handler answers true for it. Past the time limit every
+        /// open form is closed and the test fails. Exceptions from action or handler fail the test.
+        /// </summary>
+        public static void Run(Action action, Func<Form, bool> handler, bool bOwnThread = false)
         {
             Exception exFailure = null;
             bool bTimedOut = false;
-            Thread thread = new Thread(() =>
+            Action work = () =>
             {
+                // Each test starts in the culture of a new thread, whatever the last one chose.
+                Thread.CurrentThread.CurrentUICulture = Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
                 HashSet<Form> setHandled = new HashSet<Form>();
                 Stopwatch stopWatch = Stopwatch.StartNew();
                 bool bBusy = false;
@@ -46,7 +69,7 @@ namespace StatusMonitor.Tests
                         {
                             foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                             {
-                                if (stopWatch.ElapsedMilliseconds > iTimeoutMs || exFailure != null)
+                                if (stopWatch.ElapsedMilliseconds > 30000 || exFailure != null)
                                 {
                                     bTimedOut |= exFailure == null;
                                     form.BeginInvoke((MethodInvoker)form.Close);
@@ -76,9 +99,26 @@ namespace StatusMonitor.Tests
                         exFailure = exFailure ?? ex;
                     }
                 }
-            });
-            thread.Start();
-            thread.Join();
+            };
+
+            if (bOwnThread)
+            {
+                Thread thread = new Thread(() => work());
+                thread.Start();
+                thread.Join();
+            }
+            else
+            {
+                using (ManualResetEventSlim done = new ManualResetEventSlim())
+                {
+                    m_queueUiWork.Add(() =>
+                    {
+                        work();
+                        done.Set();
+                    });
+                    done.Wait();
+                }
+            }
             if (exFailure != null)
             {
                 throw new Exception("Failed on the UI thread", exFailure);
@@ -157,7 +197,27 @@ namespace StatusMonitor.Tests
         /// </summary>
         public static void Write(string sPrinterName, params string[] asLines)
         {
-            File.WriteAllText(Path(sPrinterName), sIdlePrinter + string.Join("\n", asLines) + "\n");
+            List<string> listLines = sIdlePrinter.Split('\n').ToList();
+            foreach (string sLine in asLines)
+            {
+                int iIndex = sLine.StartsWith("Status=") ? -1 : listLines.FindIndex(s => s.Split('=')[0] == sLine.Split('=')[0]);
+                listLines[iIndex < 0 ? listLines.Count - 1 : iIndex] = sLine;
+                listLines.Add("");
+            }
+
+            // Mono refuses, within one process, a write while the polling thread reads the file: try again.
+            for (int iTry = 0; ; iTry++)
+            {
+                try
+                {
+                    File.WriteAllText(Path(sPrinterName), string.Join("\n", listLines));
+                    return;
+                }
+                catch (IOException) when (iTry < 50)
+                {
+                    Thread.Sleep(20);
+                }
+            }
         }
 
         public static string Read(string sPrinterName)
