@@ -18,17 +18,20 @@ namespace StatusMonitor.Tests
         {
             PrinterFile.Write("QL-800");
             string sTitle = null;
+            string sCleaningMenu = null;
 
             // Quotes are stripped and the name is spelled as CUPS has it installed.
             Ui.Run(() => Ui.Main("-p", "\"ql-800\"", "-l", "fr"), form =>
             {
                 Assert.IsType<StatusMonitorForm>(form);
                 sTitle = form.Text;
+                sCleaningMenu = Ui.Field<ToolStripMenuItem>(form, "cleaningToolStripMenuItem").Text;
                 form.Close();
                 return true;
             });
 
             Assert.Equal("Moniteur d'état pour QL-800", sTitle);
+            Assert.Equal("&Nettoyage", sCleaningMenu);
             Assert.Equal(LANGUAGE.FRENCH, Session.eLanguage);
         }
 
