@@ -58,13 +58,14 @@ namespace StatusMonitor
                 // Only printers using this exact driver name are listed. GetPrinterPortName
                 // repeats the same filter, so the two must stay in step.
                 query.QueryString = "Select * from win32_Printer where DriverName='FenmeNo QL-800'";
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(
 
-                    scope, query);
-                ManagementObjectCollection coll = searcher.Get();
+                    scope, query))
+                using (ManagementObjectCollection coll = searcher.Get())
                 if (coll.Count >= 1)
                 {
                     foreach (ManagementObject obj in coll)
+                    using (obj)
                     {
                         this.cmbPrinterSelect.Items.Add(obj["DeviceID"].ToString());
                     }
@@ -199,11 +200,12 @@ namespace StatusMonitor
                 scope.Connect();
                 SelectQuery query = new SelectQuery();
                 query.QueryString = "Select * from win32_Printer where DriverName='FenmeNo QL-800'";
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(
 
-                    scope, query);
-                ManagementObjectCollection coll = searcher.Get();
+                    scope, query))
+                using (ManagementObjectCollection coll = searcher.Get())
                 foreach (ManagementObject obj in coll)
+                using (obj)
                 {
                     if (String.Compare(sPrinterName, obj["DeviceID"].ToString(), true) == 0)
                     {

@@ -406,11 +406,15 @@ namespace StatusMonitor
             }
             catch (Exception)
             {
-                // Any exception ends polling for good after closing the port; the form is not
-                // told.
+                // Any exception ends polling for good after closing the port. Unless a stop was
+                // requested, the form is told, so it shows the connecting error, not stale status.
                 Session.chcQL800SDK.ClosePort();
-                Session.bDoWorkCompleted = m_StopRequested;
+                Session.bDoWorkCompleted = true;
                 bSdkInitialized = false;
+                if (!m_StopRequested)
+                {
+                    m_frmMainForm.Invoke(m_frmMainForm.m_connectionFailureDelegate, ConnectionResult.ErrorTryingToConnect);
+                }
             }
         }
 

@@ -366,6 +366,8 @@ namespace StatusMonitor
                                 bDotNetVersionOk = true;
                             }
                         }
+
+                        versionKey.Close();
                     }
                 }
             }

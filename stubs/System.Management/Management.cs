@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 
@@ -35,7 +36,7 @@ namespace System.Management
         public string QueryString { get; set; }
     }
 
-    public class ManagementObject
+    public class ManagementObject : Component
     {
         private readonly Dictionary<string, object> m_dictProperties = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
@@ -46,7 +47,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> m_listObjects;
 
@@ -64,12 +65,19 @@ namespace System.Management
         {
             return m_listObjects.GetEnumerator();
         }
+
+        /// <summary>
+        /// Holds nothing native: Get frees libcups's list before it returns.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 
     /// <summary>
     /// Runs "Select * from win32_Printer [where Property='value']" against the CUPS queues.
     /// </summary>
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : Component
     {
         [StructLayout(LayoutKind.Sequential)]
         private struct CupsDest
