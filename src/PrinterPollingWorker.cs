@@ -130,7 +130,7 @@ namespace StatusMonitor
                                         jobInformation.iLastTotal = -1;
                                         jobInformation.iTotalPrintedDistanceInches = -1;
 
-                                        Session.iWasterInkContainerLevel = 0;
+                                        Session.iWasteInkContainerLevel = 0;
                                         Session.structInkStatus.ikBlack.iPercentRemaining = 0;
                                         Session.structInkStatus.ikCyan.iPercentRemaining = 0;
                                         Session.structInkStatus.ikMagenta.iPercentRemaining = 0;
@@ -172,10 +172,10 @@ namespace StatusMonitor
 
                                 if (uiErrorCode == uiSuccess && !m_StopRequested)
                                 {
-                                    uiErrorCode = Session.chcQL800SDK.GetUsePercentage(iInkTypeWaste, ref Session.iWasterInkContainerLevel);
+                                    uiErrorCode = Session.chcQL800SDK.GetUsePercentage(iInkTypeWaste, ref Session.iWasteInkContainerLevel);
 
                                     // SanityCheck the value returned from the SDK.  Sometimes a negative value is returned.
-                                    PrinterPollingWorker.SanityCheckUsePercentage(ref Session.iWasterInkContainerLevel);
+                                    PrinterPollingWorker.SanityCheckUsePercentage(ref Session.iWasteInkContainerLevel);
 
                                     if (uiErrorCode == uiSuccess && !m_StopRequested)
                                     {

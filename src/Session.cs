@@ -33,7 +33,7 @@ namespace StatusMonitor
 
         public static uint iBackgroundWorkResult;
 
-        public static int iWasterInkContainerLevel;
+        public static int iWasteInkContainerLevel;
 
         public static InkStatus structInkStatus;
 

@@ -550,7 +550,7 @@ namespace StatusMonitor
         private void UpdateMaintenanceCartridgeLevel()
         {
             // The level is passed on as read, with no range check.
-            pgMaintenanceCartLevel.Value = Session.iWasterInkContainerLevel;
+            pgMaintenanceCartLevel.Value = Session.iWasteInkContainerLevel;
         }
         #endregion
 
