@@ -27,7 +27,7 @@ namespace StatusMonitor
         /// <summary>
         /// Millimetres per inch; inch values are multiplied by it.
         /// </summary>
-        private const float MILIMETERS_TO_INCH_CONVERSION_FACTOR = 25.4f;
+        private const float MILLIMETERS_PER_INCH = 25.4f;
         /// <summary>
         /// Upper bound, in milliseconds, on how long closing waits for the polling thread.
         /// </summary>
@@ -727,7 +727,7 @@ namespace StatusMonitor
         /// </summary>
         private uint ConvertPrintSpeedToMMPerSecond(float fPrintSpeed)
         {
-            float fMilimeters = fPrintSpeed * MILIMETERS_TO_INCH_CONVERSION_FACTOR;
+            float fMilimeters = fPrintSpeed * MILLIMETERS_PER_INCH;
 
             // Add 5 to round to the nearest 10
             fMilimeters += 5f;
@@ -742,7 +742,7 @@ namespace StatusMonitor
         /// </summary>
         private uint ConvertPrintDistanceToMM(float fDistInches)
         {
-            float fMilimeters = fDistInches * MILIMETERS_TO_INCH_CONVERSION_FACTOR;
+            float fMilimeters = fDistInches * MILLIMETERS_PER_INCH;
             return (uint)fMilimeters;
         }
 
