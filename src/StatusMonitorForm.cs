@@ -248,7 +248,7 @@ namespace StatusMonitor
             // 
             resources.ApplyResources(this.lblTotalLinearDistancePrinted, "lblTotalLinearDistancePrinted");
             this.lblTotalLinearDistancePrinted.Name = "lblTotalLinearDistancePrinted";
-            this.lblTotalLinearDistancePrinted.Click += new System.EventHandler(this.label1_Click);
+            this.lblTotalLinearDistancePrinted.Click += new System.EventHandler(this.lblTotalLinearDistancePrinted_Click);
             // 
             // lblTotalLinearDistancePrintedTitle
             // 
@@ -796,7 +796,7 @@ namespace StatusMonitor
             }
         }
 
-        private void label1_Click(object sender, EventArgs e)
+        private void lblTotalLinearDistancePrinted_Click(object sender, EventArgs e)
         {
         }
 
