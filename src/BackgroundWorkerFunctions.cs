@@ -40,7 +40,6 @@ namespace StatusMonitor
         static public void bw_StartCleaning(object sender, DoWorkEventArgs e)
         {
             int iOkToClean;
-            BackgroundWorker worker = sender as BackgroundWorker;
 
             // Set before the readiness check and cleared at the end on every non-throwing path, so
             // other code can see a cleaning is in progress.
@@ -77,7 +76,7 @@ namespace StatusMonitor
 
         static public void bw_CancelJob_or_ClearPaperPathError(object sender, DoWorkEventArgs e)
         {
-            Session.iBackgroundWorkResult = Session.iBackgroundWorkResult = Session.chcQL800SDK.CancelPrintJob();
+            Session.iBackgroundWorkResult = Session.chcQL800SDK.CancelPrintJob();
             // Overwrites the cancel result, so only the clear-error result is kept.
             Session.iBackgroundWorkResult = Session.chcQL800SDK.ClearPaperPathError();
         }

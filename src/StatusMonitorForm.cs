@@ -830,14 +830,14 @@ namespace StatusMonitor
         private void lightToolStripMenuItem_Click(object sender, EventArgs e)
         {
             // The script is boxed and passed as the argument for the cleaning worker.
-            Object parameter = (Object)QL_800SDK.MaintenanceScript.MSCleanQuick;
+            Object parameter = QL_800SDK.MaintenanceScript.MSCleanQuick;
 
             BackgroundWorkerFunctions.CreateAndRunWorker(new DoWorkEventHandler(BackgroundWorkerFunctions.bw_StartCleaning), parameter);
         }
 
         private void heavyToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            Object parameter = (Object)QL_800SDK.MaintenanceScript.MSCleanFull;
+            Object parameter = QL_800SDK.MaintenanceScript.MSCleanFull;
             BackgroundWorkerFunctions.CreateAndRunWorker(new DoWorkEventHandler(BackgroundWorkerFunctions.bw_StartCleaning), parameter);
         }
         #endregion
