@@ -147,8 +147,7 @@ namespace StatusMonitor
                                 }
                                 else if (status.iStatusType == uiStatusTypeError || 
                                     status.iStatusType == uiStatusTypeReplace ||
-                                    status.iStatusType == uiStatusTypeFatal ||
-                                    status.iStatusType == uiStatusTypeError)
+                                    status.iStatusType == uiStatusTypeFatal)
                                 {
                                     // Only entries with nonzero low 16 bits count as a system
                                     // error, and such an error stops the printer from being
