@@ -79,7 +79,7 @@ namespace StatusMonitor
 
             // The worker thread does not inherit the UI thread's culture, so it is set here before
             // any resource strings are read.
-            ReloadResourceManager((UInt32)Session.eLanguage);
+            ReloadResourceManager(Session.eLanguage);
 
             try
             {
@@ -417,24 +417,23 @@ namespace StatusMonitor
             }
         }
 
-        private void ReloadResourceManager(UInt32 uiLanguage)
+        private void ReloadResourceManager(LANGUAGE eLanguage)
         {
             String sCulture;
 
-            // The language value is matched as a number: 0x0C0A selects es-ES, 0x0804 zh-CN,
-            // 0x000C fr-FR and 0x0007 de-DE. Any other value selects en-US.
-            switch (uiLanguage)
+            // Any language not listed here selects en-US.
+            switch (eLanguage)
             {
-                case 0x0C0A:
+                case LANGUAGE.SPANISH:
                     sCulture = "es-ES";
                     break;
-                case 0x0804:
+                case LANGUAGE.CHINESE:
                     sCulture = "zh-CN";
                     break;
-                case 0x000C:
+                case LANGUAGE.FRENCH:
                     sCulture = "fr-FR";
                     break;
-                case 0x0007:
+                case LANGUAGE.GERMAN:
                     sCulture = "de-DE";
                     break;
                 default:
