@@ -89,7 +89,7 @@ namespace StatusMonitor
                     // match the installed printer list.
                     sPrinterName = sPrinterName.Replace("\"", string.Empty);
 
-                    // Check if we have a valid printer before setting the Session.sPrinterName.
+                    // Check if we have a valid printer before setting Session.printer.Name.
                     if (IsPrinterInstalled(sPrinterName) == true)
                     {
                         Session.printer.Name = sPrinterName;
@@ -154,7 +154,6 @@ namespace StatusMonitor
                 {
                     // Once both a printer and a language are taken, the first following argument
                     // ends the loop. Neither option is ever read twice.
-                    Session.bPrinterPassedIn = true;
                     break;
                 }
             }
